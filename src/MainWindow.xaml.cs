@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Windows.Data;
 using System.Windows;
 using System.ComponentModel;
@@ -112,7 +112,6 @@ namespace IND246_File_Transfer_Tool
             if (pname.Length > 1) // If this tool is already running, exit this instance
             {
                 MessageBox.Show(rm.GetString("AnotherInstance"), rm.GetString("FileTransferTool"), MessageBoxButton.OK, MessageBoxImage.Hand);
-                System.Windows.MessageBox.Show(rm.GetString("AnotherInstance"), rm.GetString("FileTransferTool"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 // Exits before the configuration folder, bindings and workers are set up.
                 Environment.Exit(0);
             }
