@@ -221,7 +221,7 @@ namespace IND246_File_Transfer_Tool
             // themselves.
             if (!IsConnected())
             {
-                MessageBox.Show(MainWindow.rm.GetString("NoResponse"), MainWindow.rm.GetString("FileTransferShow"),
+                MessageBox.Show(MainWindow.rm.GetString("NoResponse"), MainWindow.rm.GetString("FileTransferTool"),
                     MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 MainWindow.bd.Connection_label = "";
                 MainWindow.close_child = true;
