@@ -510,7 +510,7 @@ namespace IND246_File_Transfer_Tool
             group_exit.Header = rm.GetString("Exit");
 
             ribbonButton_connection.Label = rm.GetString("Settings");
-            ribbonButton_exit.Label = rm.GetString("Exit");
+            bd.Exit_button_label = rm.GetString("Exit");
             
             // The status text depends on whether the terminal is currently connected.
             if(!va.IsConnected()) { bd.Operation_label = rm.GetString("Ready"); }

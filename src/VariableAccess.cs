@@ -735,6 +735,7 @@ namespace IND246_File_Transfer_Tool
 
         public void WriteFile(string file_local, string file_terminal)
         {
+            MainWindow.bd.Exit_button_label = MainWindow.rm.GetString("Cancel");
             if (LogOn() == 0)
             {
                 if (CheckWorkingMode())
@@ -754,12 +755,10 @@ namespace IND246_File_Transfer_Tool
                         if (response.Contains(NAK))
                         {
                             MessageBox.Show(MainWindow.rm.GetString("TerminalRefused"), MainWindow.rm.GetString("Error"), MessageBoxButton.OK, MessageBoxImage.Hand);
-                            return;
                         }
                         else if (response.Contains(CAN))
                         {
                             MessageBox.Show(MainWindow.rm.GetString("TerminalCanceled"), MainWindow.rm.GetString("Error"), MessageBoxButton.OK, MessageBoxImage.Hand);
-                            return;
                         }
                         else if (response.Contains(ACK))
                         {
