@@ -139,20 +139,16 @@ namespace Terminal
             string line;
             while ((line = Receive(reader)) != null)
             {
-                if (line == NAK && next > 0)
-                    send(records[next - 1] + "," + Checksum(records[next - 1]));
-                else if (line == ACK && next < records.Length)
-                {
-                    send(records[next] + "," + Checksum(records[next]));
-                    next++;
-                }
-                else if (line == ACK)
+                if (line == ACK && next == records.Length)
                 {
                     send(EOT);
                     return;
                 }
-                else
+                if (line == ACK)
+                    next++;
+                else if (line != NAK || next == 0)
                     return;
+                send(records[next - 1] + "," + Checksum(records[next - 1]));
             }
         }
 
