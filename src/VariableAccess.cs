@@ -798,10 +798,10 @@ namespace IND246_File_Transfer_Tool
                                 // Waits 100 ms between records.
                                 System.Threading.Thread.Sleep(100);
                             }
-                            // EOT is sent only if the last reply was ACK, so it is not sent after
-                            // a cancel or a checksum failure.
+                            // Nothing is sent unless the last reply was ACK, so not after a
+                            // checksum failure; a user cancel sends CAN in place of EOT.
                             if (response.Contains(ACK))
-                                Write(EOT + CR + LF);
+                                Write((MainWindow.cancel ? CAN : EOT) + CR + LF);
                             if(progress == 100)
                                 System.Threading.Thread.Sleep(500);
                             progress = 0;
