@@ -610,8 +610,9 @@ namespace IND246_File_Transfer_Tool
                     int resend_count = 0;
                     // EOT, CAN or NAK directly after a comma are treated as field data, not as end
                     // of transfer, cancel or refusal. The loop also ends on user cancel or on the
-                    // third bad checksum in a row.
-                    while ((!response.Contains(EOT) || response.Contains("," + EOT))
+                    // third bad checksum in a row, and does not start after an invalid reply.
+                    while (!response.Contains("Invalid mode") && !response.Contains("Invalid file name")
+                        && (!response.Contains(EOT) || response.Contains("," + EOT))
                         && (!response.Contains(CAN) || response.Contains("," + CAN))
                         && (!response.Contains(NAK) || response.Contains("," + NAK))
                         && !MainWindow.cancel && resend_count < 3)
