@@ -795,6 +795,9 @@ namespace IND246_File_Transfer_Tool
             // nulls are accepted.
             comboBox_file_SelectionChanged(null, null);
             comboBox_file.IsEnabled = true;
+            // A failure inside the worker, such as an unreadable connection file, is shown.
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, rm.GetString("Error"), MessageBoxButton.OK, MessageBoxImage.Hand);
             if (va.IsConnected())
             {
                 bd.Operation_label = rm.GetString("Connected");

@@ -197,6 +197,8 @@ namespace IND246_File_Transfer_Tool
                     catch (Exception e)
                     {
                         Console.WriteLine(e.ToString());
+                        // A failed attempt's socket is closed before the next attempt replaces it.
+                        socket?.Close();
                     }
                 }
                 else if (communication_mode == "serial")
@@ -353,7 +355,9 @@ namespace IND246_File_Transfer_Tool
                             break;
                     }
                 }
-                catch (IndexOutOfRangeException)
+                // A reply with no second token, or one shorter than eight characters, counts as
+                // not PDX.
+                catch (Exception e) when (e is IndexOutOfRangeException || e is ArgumentOutOfRangeException)
                 {
                     pdx_file = false;
                 }
@@ -619,6 +623,9 @@ namespace IND246_File_Transfer_Tool
                     {
                         response = Read();
                         Console.WriteLine(response);
+                        // An empty reply (a timeout or a socket error) ends the transfer.
+                        if (response == "")
+                            break;
                         if (!response.Contains(EOT) || response.Contains("," + EOT))
                         {
                             if (!response.Contains(CAN) || response.Contains("," + CAN))

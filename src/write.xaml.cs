@@ -31,6 +31,8 @@ namespace IND246_File_Transfer_Tool
             closeWindowTimer.Tick += new EventHandler(closeWindowTimer_Tick);
             closeWindowTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
             closeWindowTimer.Start();
+            // Stopped once the window has closed, so the timer no longer holds it.
+            Closed += (sender, e) => closeWindowTimer.Stop();
         }
 
         //METHODS
