@@ -688,20 +688,20 @@ namespace IND246_File_Transfer_Tool
             {
                 if (reading)
                 {
-                    Thread backgroundWorker_readFile = new Thread(va.ReadFile);
+                    Thread thread_readFile = new Thread(va.ReadFile);
                     // As a background thread it does not keep the process alive once the window
                     // has closed.
-                    backgroundWorker_readFile.IsBackground = true;
+                    thread_readFile.IsBackground = true;
                     // The thread argument is one string with "\n" between two names, source first:
                     // for a read that is the terminal file then the local path, and for a write
                     // (below) the local path then the terminal file.
-                    backgroundWorker_readFile.Start(selected_file + "\n" + local_file);
+                    thread_readFile.Start(selected_file + "\n" + local_file);
                 }
                 else if (writing)
                 {
-                    Thread backgroundWorker_writeFile = new Thread(va.WriteFile);
-                    backgroundWorker_writeFile.IsBackground = true;
-                    backgroundWorker_writeFile.Start(local_file + "\n" + selected_file);
+                    Thread thread_writeFile = new Thread(va.WriteFile);
+                    thread_writeFile.IsBackground = true;
+                    thread_writeFile.Start(local_file + "\n" + selected_file);
                 }
                 while (reading || writing)
                 {

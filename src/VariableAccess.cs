@@ -407,9 +407,9 @@ namespace IND246_File_Transfer_Tool
                     // A socket that polls readable but has nothing available has been closed by
                     // the peer. The poll waits 1000 microseconds. A null socket throws and lands
                     // in the catch, giving false.
-                    bool part1 = socket.Poll(1000, SelectMode.SelectRead);
-                    bool part2 = (socket.Available == 0);
-                    if (part1 && part2)
+                    bool readable = socket.Poll(1000, SelectMode.SelectRead);
+                    bool no_data = (socket.Available == 0);
+                    if (readable && no_data)
                     {
                         MainWindow.bd.Connection_label = "";
                         return false;
