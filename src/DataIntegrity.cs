@@ -35,15 +35,13 @@ namespace IND246_File_Transfer_Tool
         public static bool PermIDCheckNumOfFields(List<string> file)
         {
             string[] cols;
-            int entries;
 
             // An empty list passes; a blank line splits into one field and fails.
             foreach (string values in file)
             {
                 cols = values.Split(',');
-                entries = cols.Length;
 
-                if (entries != 8) return false;
+                if (cols.Length != 8) return false;
             }
             return true;
         }
@@ -96,14 +94,12 @@ namespace IND246_File_Transfer_Tool
         public static bool TargetCheckNumOfFields(List<string> file)
         {
             string[] cols;
-            int entries;
 
             foreach (string values in file)
             {
                 cols = values.Split(',');
-                entries = cols.Length;
 
-                if (entries != 8) return false;
+                if (cols.Length != 8) return false;
             }
             return true;
         }
@@ -152,14 +148,12 @@ namespace IND246_File_Transfer_Tool
         public static bool CountingCheckNumOfFields(List<string> file)
         {
             string[] cols;
-            int entries;
 
             foreach (string values in file)
             {
                 cols = values.Split(',');
-                entries = cols.Length;
 
-                if (entries != 7) return false;
+                if (cols.Length != 7) return false;
             }
             return true;
         }
@@ -198,9 +192,8 @@ namespace IND246_File_Transfer_Tool
         /// </summary>
         private static bool isNumeric(string input)
         {
-            double x = 0;
-            bool check = double.TryParse(input, out x);
-            return check;
+            double x;
+            return double.TryParse(input, out x);
         }
     }
 }

@@ -572,8 +572,7 @@ namespace IND246_File_Transfer_Tool
         /// </summary>
         public void ReadFile(object filelines)
         {
-            string tmp = (string)filelines;
-            string[] lines = tmp.Split('\n');
+            string[] lines = ((string)filelines).Split('\n');
             ReadFile(lines[0], lines[1]);
         }
 
@@ -655,7 +654,6 @@ namespace IND246_File_Transfer_Tool
                                     data = data.Remove(data.Length - 1);
                                     string checksum = Checksum(data).ToString("X2");
                                     Console.WriteLine(checksum);
-                                    byte checkData = Checksum(data);
 
                                     // Compares the two computed hex digits with the first two
                                     // characters of the last field.
@@ -697,8 +695,8 @@ namespace IND246_File_Transfer_Tool
                     {
                         try
                         {
-                            if (str_list.ToArray().Length != 0)
-                                System.IO.File.WriteAllLines(file_local, str_list.ToArray());
+                            if (str_list.Count != 0)
+                                System.IO.File.WriteAllLines(file_local, str_list);
                             else
                                 MessageBox.Show(MainWindow.rm.GetString("NoRecords"), MainWindow.rm.GetString("FileTransferTool"), MessageBoxButton.OK);
                         }
@@ -736,8 +734,7 @@ namespace IND246_File_Transfer_Tool
         /// </summary>
         public void WriteFile(object filelines)
         {
-            string tmp = (string)filelines;
-            string[] lines = tmp.Split('\n');
+            string[] lines = ((string)filelines).Split('\n');
             WriteFile(lines[0], lines[1]);
         }
 

@@ -99,7 +99,7 @@ namespace IND246_File_Transfer_Tool
                             pass = false;
                             break;
                         }
-                        if (!DataIntegrity.PermIDCheckEachField(File.ReadAllLines(textBox_file_path.Text).ToList()))
+                        if (!DataIntegrity.PermIDCheckEachField(read_temp))
                         {
                             MessageBox.Show(MainWindow.rm.GetString("DataFormatError"), MainWindow.rm.GetString("FileTransferTool"), MessageBoxButton.OK, MessageBoxImage.Hand);
                             pass = false;
