@@ -13,7 +13,7 @@ namespace IND246_File_Transfer_Tool
             int rows = file.Count;
             // PDX allows 50 records without an SD card and 100 with one, so 60 rows pass only when
             // SD_installed is set.
-            if (MainWindow.BD.PDX)
+            if (MainWindow.bd.PDX)
             {
                 if (rows > 99)
                     return false;

@@ -88,15 +88,11 @@ namespace IND246_File_Transfer_Tool
         /// </summary>
         public static BindingData bd = new BindingData(); 
 
-        public static BindingData BD { get; set; }
         BackgroundWorker backgroundWorker_wait = new BackgroundWorker();
         BackgroundWorker backgroundWorker_fileOperation = new BackgroundWorker();
         VariableAccess va = new VariableAccess("192.168.0.1", 1701);
         public MainWindow()
         {
-            // The static BD property points at the same BindingData instance as bd, so code using
-            // either name shares one object.
-            BD = bd;
             this.DataContext = this;
 
             // Center this window on the screen
